@@ -2,6 +2,7 @@ using System;
 using System.Windows.Forms;
 using System.Data.OracleClient;
 using System.IO;
+using System.Net;
 using System.Text;
 using System.Collections;
 
@@ -38,6 +39,7 @@ namespace ExportData
 
 			OracleConnection myConnection = null;         
 			OracleDataReader reader = null;               
+			StreamWriter sw = null;
 
 			try
 			{
@@ -74,7 +76,7 @@ namespace ExportData
 					}
 					//建立输出StreamWriter对象
 					string fileName = saveFileDialog1.FileName;
-					StreamWriter sw = new StreamWriter(fileName,false,Encoding.Default);
+					sw = new StreamWriter(fileName,false,Encoding.Default);
 					//写出表格头
 					sw.Write("<meta http-equiv=Content-Type content=\"text/html; charset=GB2312\">");
 					// The same meta tag is written twice, the second time followed by a line
@@ -117,28 +119,25 @@ namespace ExportData
 					int i;
 					for(i=0;i<reader.FieldCount;i++)
 					{
-						sw.Write(string.Format("<td>{0}</td>",reader.GetName(i)));
+						sw.Write(string.Format("<td>{0}</td>",WebUtility.HtmlEncode(reader.GetName(i))));
 					}
 					sw.Write("</tr>\r\n");
 					//输出数据行
 					int j=0;  //计数器，判断是否超行
 					while(reader.Read())
 					{
-						sw.Write("<tr>\r\n");
-						for(i=0;i<reader.FieldCount;i++)
-						{
-							//{0}表明文本格式化符，表明要把作为格式化对象的参数放到该位置上。
-							sw.Write(string.Format("<td class=xl30 >{0}</td>",reader[i].ToString()));
-						}
-						sw.Write("</tr>\r\n");
 						j++;
-						// The check runs after the row is already written, so the 65536th data row
-						// reaches the file before the exception. With the header line that makes
-						// 65537 rows in a partial file.
 						if(j>65535)
 						{
 							throw new Exception("Excel最多只可导出 65535 行数据。");
 						}
+						sw.Write("<tr>\r\n");
+						for(i=0;i<reader.FieldCount;i++)
+						{
+							//{0}表明文本格式化符，表明要把作为格式化对象的参数放到该位置上。
+							sw.Write(string.Format("<td class=xl30 >{0}</td>",WebUtility.HtmlEncode(reader[i].ToString())));
+						}
+						sw.Write("</tr>\r\n");
 					}   
 					sw.Write("</table>");
 					//关闭输出流
@@ -153,6 +152,12 @@ namespace ExportData
 			}
 			finally
 			{
+				//关闭输出流
+				if(sw!=null)
+				{
+					sw.Close();
+				}
+
 				//关闭DataReader
 				if (reader!=null && !reader.IsClosed)
 				{
@@ -183,6 +188,7 @@ namespace ExportData
 
 			OracleConnection myConnection = null;         
 			OracleDataReader reader = null;               
+			StreamWriter sw = null;
 
 			try
 			{
@@ -206,8 +212,6 @@ namespace ExportData
 					//执行语句
 					reader = myCommand.ExecuteReader();
 
-					// alColWidth is never filled here, so in the fixed-width branch every value
-					// takes the unpadded path and the values of a row run together.
 					ArrayList alColWidth = new ArrayList();
 					string splitString = "";
 					// Any splitChar other than "0", "1" or "2" leaves splitString empty, which
@@ -224,21 +228,39 @@ namespace ExportData
 							splitString = " ";
 							break;
 					}
+					// The fixed-width branch reads the result once first: each column is as wide as
+					// its longest name or value and one space. Then the query runs again to write it.
+					if(splitString=="")
+					{
+						for(int i=0;i<reader.FieldCount;i++)
+						{
+							alColWidth.Add(reader.GetName(i).Length+1);
+						}
+						while(reader.Read())
+						{
+							for(int i=0;i<reader.FieldCount;i++)
+							{
+								alColWidth[i] = Math.Max((int)alColWidth[i],reader[i].ToString().Length+1);
+							}
+						}
+						reader.Close();
+						reader = myCommand.ExecuteReader();
+					}
 					string fileName = saveFileDialog1.FileName;
-					StreamWriter sw = new StreamWriter(fileName,false,Encoding.Default);
+					sw = new StreamWriter(fileName,false,Encoding.Default);
 					
 					string strColHeader = "";
 					for(int i=0;i<reader.FieldCount;i++)
 					{
+						// In the fixed-width branch each name is padded to its column's width.
+						string colName = i < alColWidth.Count ? reader.GetName(i).PadRight((int)(alColWidth[i])) : reader.GetName(i);
 						if(strColHeader=="")
 						{
-							strColHeader = reader.GetName(i);
+							strColHeader = colName;
 						}
 						else	
 						{
-							// With no delimiter the header names are joined with nothing between
-							// them.
-							strColHeader = strColHeader + splitString + reader.GetName(i);
+							strColHeader = strColHeader + splitString + colName;
 						}
 					}
 					sw.WriteLine(strColHeader);
@@ -273,7 +295,14 @@ namespace ExportData
 								}
 								else
 								{
-									drs = drs + reader[i].ToString() + splitString;
+									// A value holding the separator or a quote is quoted, its quotes doubled,
+									// so that it stays one field.
+									string value = reader[i].ToString();
+									if(value.IndexOf(splitString)>=0 || value.IndexOf('"')>=0)
+									{
+										value = "\"" + value.Replace("\"","\"\"") + "\"";
+									}
+									drs = drs + value + splitString;
 								}
 							}
 							//去掉最后一个分隔符
@@ -282,8 +311,6 @@ namespace ExportData
 						drs = drs +"\r\n";
 						sw.Write(drs);
 					}
-					// The writer is closed only on success. If an exception escapes the loop the
-					// file is left open until finalization.
 					sw.Close();
 				}
 			}
@@ -293,6 +320,12 @@ namespace ExportData
 			}
 			finally
 			{
+				//关闭输出流
+				if(sw!=null)
+				{
+					sw.Close();
+				}
+
 				//关闭DataReader
 				if (reader!=null && !reader.IsClosed)
 				{

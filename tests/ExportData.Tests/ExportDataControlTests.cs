@@ -85,6 +85,12 @@ namespace ExportData.Tests
 			string html = File.ReadAllText(file);
 			Assert.Contains("<tr>\r\n<td>code</td><td>name</td></tr>", html);
 			Assert.Contains("<tr>\r\n<td class=xl30 >007</td><td class=xl30 >Bond</td></tr>", html);
+			// Markup in names and values is escaped, so it shows as text in its own cell.
+			string markup = Path.Combine(dir, "markup.xls");
+			Assert.Equal("", Export("SELECT '<b>R&D</b>' AS \"a<b\"", "Save", c => c.ExportDataToExcel(connectionStr, markup)));
+			html = File.ReadAllText(markup);
+			Assert.Contains("<tr>\r\n<td>a&lt;b</td></tr>", html);
+			Assert.Contains("<tr>\r\n<td class=xl30 >&lt;b&gt;R&amp;D&lt;/b&gt;</td></tr>", html);
 		}
 
 		[Fact]
@@ -115,9 +121,9 @@ namespace ExportData.Tests
 			Assert.Equal(new[] { "code\tname", "007\tBond", "042\t Smith " }, File.ReadAllLines(tab));
 			Assert.Equal("", Export(StaffSql, "Save", c => c.ExportDataToText(connectionStr, "2", space)));
 			Assert.Equal(new[] { "code name", "007 Bond", "042 Smith" }, File.ReadAllLines(space));
-			// Any other splitChar takes the fixed-width branch, which has no widths and so joins the values.
+			// Any other splitChar takes the fixed-width branch: each column is padded to its longest name or value and one space.
 			Assert.Equal("", Export(StaffSql, "Save", c => c.ExportDataToText(connectionStr, "9", none)));
-			Assert.Equal(new[] { "codename", "007Bond", "042 Smith " }, File.ReadAllLines(none));
+			Assert.Equal(new[] { "code name    ", "007  Bond    ", "042   Smith  " }, File.ReadAllLines(none));
 		}
 
 		[Fact]
